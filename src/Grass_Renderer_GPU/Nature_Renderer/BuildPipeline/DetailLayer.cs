@@ -1,0 +1,65 @@
+using BrisaFen.Memory;
+using BrisaFen.Rendering;
+using BrisaFen.ShaderX;
+using UnityEngine;
+using UnityEngine.Rendering;
+
+namespace BrisaFen.Rendering.Nature
+{
+    public partial class DetailLayer
+    {
+        /// <summary>
+        /// Locked when the detail data can't be modified.
+        /// </summary>
+        public readonly object DataLock;
+
+        /// <summary>
+        /// Used to prevent a deadlock if the dispose function gets called from a builder.
+        /// </summary>
+        public int DataLockOwner;
+
+        private Bounds _worldBounds;
+
+        private readonly int _layerIndex;
+
+        private bool _dataIsLocked;
+
+        internal Bounds WorldBounds { get { return _worldBounds; } }
+
+        internal bool IsDisposed { get; private set; }
+        internal int InstanceCount { get; private set; }
+        internal const int TileCount = 4;
+        internal readonly bool IsCompressed;
+        internal readonly bool RequiresCpuColor;
+
+        internal class LockIDs
+        {
+            public const int Replace = 1;
+            public const int Dispose = 2;
+            public const int CopyBuffers = 3;
+            public const int RemoveDisposed = 4;
+            public const int AddDeferred = 5;
+        }
+        
+        internal struct AddedBufferData
+        {
+            public int RendererId;
+        }
+
+        ~DetailLayer()
+        {
+            if (!IsDisposed)
+            {
+                Dispose();
+            }
+        }
+
+        /// <summary>
+        /// Use to make the data in this detail layer read-only.
+        /// </summary>
+        public void LockData()
+        {
+            _dataIsLocked = true;
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace BrisaFen.Rendering.Nature
+{
+    internal class DetailLayerPool
+    {
+    }
+}
