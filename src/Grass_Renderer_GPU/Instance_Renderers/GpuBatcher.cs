@@ -13,6 +13,11 @@ namespace BrisaFen.Rendering
         private static bool _searchedForStereoRenderingModeProperty;
         private const int _maximumThreadCount = 65535;
 
+        /// <summary>
+        /// The thread group size of the AddInstances kernels ([numthreads] in the compute shader)
+        /// </summary>
+        private const int _threadGroupSize = 64;
+
         private ComputeShader _computeShader;
         private readonly int _maxSizeInMb;
         private readonly int _maxSizeInBytes;
@@ -21,6 +26,9 @@ namespace BrisaFen.Rendering
         private int _groupIndex;
         private RenderSettings _renderSettings;
         private float? _splitDistance;
+        private Vector3 _cameraPosition;
+        private Vector3 _cameraDirection;
+        private Vector2? _cullDistance;
         private readonly CommandBuffer _commandBuffer;
 
         /// <summary>
@@ -266,6 +274,37 @@ namespace BrisaFen.Rendering
                 ResultSplit = new ComputeBuffer(count, stride, ComputeBufferType.Counter);
                 ResultSplit.SetCounterValue(0);
             }
+        }
+
+        /// <summary>
+        /// Adds the groups' instances to the result buffers, through the kernel that takes as many buffers
+        /// </summary>
+        private void Dispatch(BatchAdd[] groups)
+        {
+            var kernel = ShaderKernel.AddInstances[groups.Length - 1];
+            var slots = 1;
+            while (slots < groups.Length) slots *= 2;
+
+            var largestCount = 0;
+            for (var i = 0; i < slots; i++)
+            {
+                var group = i < groups.Length ? groups[i] : new BatchAdd {Instances = _dummyBuffer, Count = 0};
+                _commandBuffer.SetComputeBufferParam(_computeShader, kernel, ShaderId.Instances[i], group.Instances);
+                _commandBuffer.SetComputeIntParam(_computeShader, ShaderId.Count[i], group.Count);
+                largestCount = Mathf.Max(largestCount, group.Count);
+                Count += group.Count;
+            }
+
+            _commandBuffer.SetComputeBufferParam(_computeShader, kernel, ShaderId.Result, Result);
+            _commandBuffer.SetComputeBufferParam(_computeShader, kernel, ShaderId.ResultSplit, ResultSplit);
+            _commandBuffer.SetComputeVectorParam(_computeShader, ShaderId.CameraPosition, _cameraPosition);
+            _commandBuffer.SetComputeVectorParam(_computeShader, ShaderId.CameraDirection, _cameraDirection);
+            _commandBuffer.SetComputeVectorParam(_computeShader, ShaderId.CullDistance, _cullDistance ?? new Vector2(0, _renderSettings.DetailRenderingDistance));
+            _commandBuffer.SetComputeFloatParam(_computeShader, ShaderId.SplitDistance, _splitDistance ?? float.MaxValue);
+            _commandBuffer.SetComputeFloatParam(_computeShader, ShaderId.ReduceDensity, _renderSettings.ReduceDensityAmount);
+
+            var threadGroups = (largestCount + _threadGroupSize - 1) / _threadGroupSize;
+            _commandBuffer.DispatchCompute(_computeShader, kernel, Mathf.Min(threadGroups, _maximumThreadCount), (threadGroups + _maximumThreadCount - 1) / _maximumThreadCount, 1);
         }
 
         private static class ShaderId

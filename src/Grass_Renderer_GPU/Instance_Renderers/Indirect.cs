@@ -53,7 +53,7 @@ namespace BrisaFen.Rendering
 
         private readonly uint _frameOffset;
 
-        private object _lock;
+        private object _lock = new object();
         
         private int _lockOwner;
         
@@ -99,7 +99,7 @@ namespace BrisaFen.Rendering
 
         private bool _buffersAreDirty;
 
-        private object _buffersAreDirtyLock;
+        private object _buffersAreDirtyLock = new object();
 
         #region IInstanceRenderer
 

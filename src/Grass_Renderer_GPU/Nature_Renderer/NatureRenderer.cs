@@ -1,6 +1,7 @@
 using BrisaFen.Rendering.Nature;
 using BrisaFen.Threading;
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Text;
@@ -15,6 +16,8 @@ namespace BrisaFen.Rendering.Nature
         private static int? _activeBuildTargetPropertyValue;
 
         private static bool _printedDebugInfo;
+
+        private static readonly GraphicsOptimizer _graphicsOptimizer = new GraphicsOptimizer();
 
         #region Fields
 
@@ -81,6 +84,9 @@ namespace BrisaFen.Rendering.Nature
         [SerializeField]
         private bool _autoRefreshTerrainAtRuntime;
 
+        [SerializeField]
+        private Material _defaultGrassMaterial;
+
         [NonSerialized]
         private bool _isInitialized;
 
@@ -104,6 +110,21 @@ namespace BrisaFen.Rendering.Nature
         [NonSerialized]
         private RenderDiagnostics _temporaryCameraList;
 
+        [NonSerialized]
+        private Terrain _terrain;
+
+        [NonSerialized]
+        private Grid _grid;
+
+        [NonSerialized]
+        private Dictionary<int, DetailRenderer> _detailRenderers = new Dictionary<int, DetailRenderer>();
+
+        /// <summary>
+        /// The terrain's own detailObjectDistance while this renderer has taken over from Unity's detail renderer
+        /// </summary>
+        [NonSerialized]
+        private float? _unityDetailObjectDistance;
+
         #endregion
         #region Properties
         /// <summary>
@@ -121,6 +142,12 @@ namespace BrisaFen.Rendering.Nature
         {
             get { return _detailDistance; }
             set { _detailDistance = value; }
+        }
+
+        public Material DefaultGrassMaterial
+        {
+            get { return _defaultGrassMaterial; }
+            set { _defaultGrassMaterial = value; }
         }
 
         public Material BillboardGrassMaterial { set => DefaultGrassMaterial = value; }
@@ -203,6 +230,64 @@ namespace BrisaFen.Rendering.Nature
 
         #region Private methods
 
+        private void OnEnable()
+        {
+            if (!_printedDebugInfo) PrintDebugInfo();
+
+            _terrain = GetComponent<Terrain>();
+            if (_terrain == null) return;
+
+            var terrainData = _terrain.terrainData;
+            _terrainDataSource = new TerrainData(_terrain);
+            _renderSettings = new RenderSettings
+            {
+                DetailRenderingDistance = _detailDistance,
+                ReduceDensityAmount = _reduceDensityAmount,
+                SplitShadows = _splitShadows,
+                ShadowDistance = _shadowDistance
+            };
+
+            _unityDetailObjectDistance = _terrain.detailObjectDistance;
+            _terrain.detailObjectDistance = 0;
+
+            if (_boostRenderingQuality) _graphicsOptimizer.Optimize(terrainData.detailPrototypes, GetInstanceID());
+
+            _cellSize = terrainData.detailResolutionPerPatch * terrainData.size.x / terrainData.detailResolution;
+            _grid = new Grid(_terrainDataSource, _cellSize);
+            if (!GetStreamingEnabled()) _grid.BuildAll();
+
+            _isInitialized = true;
+        }
+
+        private void OnDisable()
+        {
+            RestoreTextures();
+            RestoreUnityRenderer();
+            _isInitialized = false;
+        }
+
+        private void Dispose()
+        {
+            _grid?.Dispose();
+            _grid = null;
+
+            foreach (var detailRenderer in _detailRenderers.Values) detailRenderer.Dispose();
+            _detailRenderers.Clear();
+        }
+
+        private void RestoreTextures()
+        {
+            if (_terrain != null) _graphicsOptimizer.Restore(_terrain.terrainData.detailPrototypes, GetInstanceID());
+        }
+
+        private void RestoreUnityRenderer()
+        {
+            if (!_unityDetailObjectDistance.HasValue) return;
+
+            _terrain.detailObjectDistance = _unityDetailObjectDistance.Value;
+            _unityDetailObjectDistance = null;
+        }
+
         private void PrintDebugInfo()
         {
             _printedDebugInfo = true;
@@ -265,8 +350,37 @@ namespace BrisaFen.Rendering.Nature
             DispatchComputeShaders();
         }
 
+        private void Stream()
+        {
+            _grid.Stream(Array.ConvertAll(Camera.allCameras, camera => camera.transform.position), _streamInDistance, _streamOutDistance);
+        }
+
         private void DispatchComputeShaders()
         {
+            if (!_draw) return;
+
+            foreach (var camera in Camera.allCameras)
+            {
+                if (!_detailRenderers.TryGetValue(camera.GetInstanceID(), out var detailRenderer))
+                {
+                    detailRenderer = new DetailRenderer(camera.GetInstanceID(), _renderSettings.DetailRenderingDistance);
+                    _detailRenderers.Add(camera.GetInstanceID(), detailRenderer);
+                }
+
+                detailRenderer.Render(camera, _grid, _renderSettings);
+            }
+        }
+
+        private void DisposeUnusedCameras()
+        {
+            var cameras = Camera.allCameras;
+            foreach (var cameraId in new List<int>(_detailRenderers.Keys))
+            {
+                if (Array.Exists(cameras, camera => camera.GetInstanceID() == cameraId)) continue;
+
+                _detailRenderers[cameraId].Dispose();
+                _detailRenderers.Remove(cameraId);
+            }
         }
 
         private bool GetStreamingEnabled()
@@ -299,6 +413,48 @@ namespace BrisaFen.Rendering.Nature
         {
             _storedTextureSettings = new Dictionary<int, TextureSettings>();
         }
+
+        /// <summary>
+        /// Raises the anisotropy and mip map bias of the prototypes' textures, storing their settings for the owner
+        /// </summary>
+        public void Optimize(DetailPrototype[] prototypes, int owner)
+        {
+            foreach (var prototype in prototypes)
+            {
+                var texture = prototype.prototypeTexture;
+                if (texture == null || _storedTextureSettings.ContainsKey(texture.GetInstanceID())) continue;
+
+                _storedTextureSettings.Add(texture.GetInstanceID(), new TextureSettings { Owner = owner, AnisoLevel = texture.anisoLevel, MipMapBias = texture.mipMapBias });
+                texture.anisoLevel = Mathf.Max(texture.anisoLevel, _anisoLevel);
+                texture.mipMapBias = _mipMapBias;
+            }
+        }
+
+        /// <summary>
+        /// Puts back the settings of the prototypes' textures that were stored for the owner
+        /// </summary>
+        public void Restore(DetailPrototype[] prototypes, int owner)
+        {
+            foreach (var prototype in prototypes)
+            {
+                var texture = prototype.prototypeTexture;
+                if (texture == null || !_storedTextureSettings.TryGetValue(texture.GetInstanceID(), out var settings) || settings.Owner != owner) continue;
+
+                texture.anisoLevel = settings.AnisoLevel;
+                texture.mipMapBias = settings.MipMapBias;
+                _storedTextureSettings.Remove(texture.GetInstanceID());
+            }
+        }
+
+        public IEnumerator<KeyValuePair<int, TextureSettings>> GetEnumerator()
+        {
+            return _storedTextureSettings.GetEnumerator();
+        }
+
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return GetEnumerator();
+        }
     }
     
     public sealed class PlacementProvider
@@ -325,7 +481,13 @@ namespace BrisaFen.Rendering.Nature
     /// </summary>
     public struct RandomHash
     {
-        private static int[] _primeNumbers;
+        private static int[] _primeNumbers =
+        {
+            1009, 1117, 1223, 1327, 1433, 1549, 1657, 1759, 1867, 1973, 2081, 2179, 2287, 2393, 2503, 2609,
+            2711, 2819, 2927, 3037, 3137, 3251, 3359, 3463, 3571, 3673, 3779, 3881, 3989, 4091, 4201, 4327,
+            4421, 4523, 4637, 4733, 4831, 4933, 5039, 5147, 5261, 5381, 5471, 5573, 5683, 5783, 5881, 5981,
+            6089, 6197, 6299, 6397, 6521, 6619, 6733, 6833, 6947, 7043, 7151, 7253, 7351, 7459, 7561, 7673
+        };
 
         public int Value;
 
@@ -365,6 +527,13 @@ namespace BrisaFen.Rendering.Nature
             _isDisposed = true;
 
             RemoveBuffersFromRenderers();
+        }
+
+        /// <summary>
+        /// Removes this stream's buffers from the renderers: it adds none, so there is none to remove
+        /// </summary>
+        private void RemoveBuffersFromRenderers()
+        {
         }
     }
     
@@ -424,6 +593,45 @@ namespace BrisaFen.Rendering.Nature
             public Dictionary<ulong, ComputeBuffer> WorldBounds;
         }
 
+        private readonly GpuBatcher<Vector3> _batcher;
+
+        public DetailRenderer(int cameraId, float cullDistance)
+        {
+            CameraId = cameraId;
+            _cullDistance = cullDistance;
+            _batcher = new GpuBatcher<Vector3>(12);
+        }
+
+        /// <summary>
+        /// Batches the layers of the built cells that lie within the cull distance of the camera
+        /// </summary>
+        public void Render(Camera camera, Grid grid, RenderSettings renderSettings)
+        {
+            var cameraPosition = camera.transform.position;
+            var layers = new List<DetailLayer>();
+            var capacity = 0;
+            foreach (var cell in grid.BuiltCells)
+                lock (cell.DetailLayersLock)
+                    foreach (var layer in cell.DetailLayers)
+                    {
+                        if (layer.WorldBounds.SqrDistance(cameraPosition) > _cullDistance * _cullDistance) continue;
+                        layers.Add(layer);
+                        capacity += layer.InstanceCount;
+                    }
+
+            _batcher.BeginBatch(layers.Count, capacity, camera, renderSettings, renderSettings.SplitShadows ? renderSettings.ShadowDistance : (float?) null, null);
+            foreach (var layer in layers) _batcher.AddInstances(layer.InstanceBuffer, layer.InstanceCount);
+            _batcher.EndBatch();
+        }
+
+        public void Dispose()
+        {
+            if (_isDisposed) return;
+            _isDisposed = true;
+
+            _batcher.Dispose();
+        }
+
         private void BeginProfilerSample(string name)
         {
         }
@@ -431,6 +639,10 @@ namespace BrisaFen.Rendering.Nature
         private void EndProfilerSample()
         {
         }
+    }
+
+    public class RenderDiagnostics
+    {
     }
     
     public class RenderThread
@@ -457,7 +669,7 @@ namespace BrisaFen.Rendering.Nature
     
     public class RenderThreadSyncer
     {
-        private readonly object _lock;
+        private readonly object _lock = new object();
         
         private int[] _parallelIndices;
 

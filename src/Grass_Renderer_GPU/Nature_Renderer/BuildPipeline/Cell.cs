@@ -1,5 +1,6 @@
 using BrisaFen.Rendering;
 using BrisaFen.Threading;
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace BrisaFen.Rendering.Nature
@@ -11,7 +12,7 @@ namespace BrisaFen.Rendering.Nature
         /// <summary>
         /// Locked before the detail layer can be modified.
         /// </summary>
-        public readonly object DetailLayersLock;
+        public readonly object DetailLayersLock = new object();
 
         /// <summary>
         /// Used to prevent a deadlock if the dispose function gets called from a detail layer.
@@ -49,6 +50,65 @@ namespace BrisaFen.Rendering.Nature
         public float WorldBoundsExtends { get; private set; }
 
         private bool _isDisposed;
+
+        /// <summary>
+        /// One detail layer for each detail layer of the terrain that has instances in this cell
+        /// </summary>
+        public List<DetailLayer> DetailLayers { get; private set; }
+
+        /// <summary>
+        /// Builds the cell in column X and Z of the grid: a detail texel of density d gives d instances spread
+        /// inside that texel, at the terrain's height there.
+        /// </summary>
+        public Cell(Grid grid, int x, int z)
+        {
+            X = x;
+            Z = z;
+            _worldBounds = grid.GetCellBounds(x, z);
+
+            var terrain = grid.Terrain;
+            var texelSize = new Vector3(terrain.Size.x / terrain.DetailResolution, 0, terrain.Size.z / terrain.DetailResolution);
+            var localMin = _worldBounds.min - terrain.Position;
+            var localMax = _worldBounds.max - terrain.Position;
+            var texelX = Mathf.RoundToInt(localMin.x / texelSize.x);
+            var texelZ = Mathf.RoundToInt(localMin.z / texelSize.z);
+            var width = Mathf.RoundToInt(localMax.x / texelSize.x) - texelX;
+            var height = Mathf.RoundToInt(localMax.z / texelSize.z) - texelZ;
+
+            var detailLayers = new List<DetailLayer>();
+            for (var layer = 0; layer < terrain.DetailLayerCount; layer++)
+            {
+                var densities = terrain.GetDetailLayer(texelX, texelZ, width, height, layer);
+                var positions = new List<Vector3>();
+                for (var j = 0; j < height; j++)
+                    for (var i = 0; i < width; i++)
+                        for (var instance = 0; instance < densities[j, i]; instance++)
+                        {
+                            var seed = (((texelZ + j) * terrain.DetailResolution + texelX + i) * terrain.DetailLayerCount + layer) * 256 + instance;
+                            var hashX = new RandomHash(seed);
+                            var hashZ = new RandomHash(seed + hashX.Value);
+                            var position = terrain.Position + new Vector3((texelX + i + hashX.Value % 1000 * 0.001f) * texelSize.x, 0, (texelZ + j + hashZ.Value % 1000 * 0.001f) * texelSize.z);
+                            position.y += terrain.SampleHeight(position);
+                            positions.Add(position);
+                        }
+
+                if (positions.Count > 0) detailLayers.Add(new DetailLayer(layer, positions.ToArray()));
+            }
+
+            lock (DetailLayersLock) DetailLayers = detailLayers;
+        }
+
+        /// <summary>
+        /// Disposes the cell's detail layers
+        /// </summary>
+        public void Dispose()
+        {
+            lock (DetailLayersLock)
+            {
+                _isDisposed = true;
+                foreach (var detailLayer in DetailLayers) detailLayer.Dispose();
+            }
+        }
 
         internal class LockIDs
         {

@@ -1,6 +1,5 @@
 using BrisaFen.Memory;
 using BrisaFen.Rendering;
-using BrisaFen.ShaderX;
 using UnityEngine;
 using UnityEngine.Rendering;
 
@@ -32,6 +31,11 @@ namespace BrisaFen.Rendering.Nature
         internal readonly bool IsCompressed;
         internal readonly bool RequiresCpuColor;
 
+        /// <summary>
+        /// The positions of the instances, a Vector3 each
+        /// </summary>
+        internal ComputeBuffer InstanceBuffer { get; private set; }
+
         internal class LockIDs
         {
             public const int Replace = 1;
@@ -46,12 +50,32 @@ namespace BrisaFen.Rendering.Nature
             public int RendererId;
         }
 
+        internal DetailLayer(int layerIndex, Vector3[] positions)
+        {
+            _layerIndex = layerIndex;
+            InstanceCount = positions.Length;
+            InstanceBuffer = new ComputeBuffer(positions.Length, 12);
+            InstanceBuffer.SetData(positions);
+
+            _worldBounds = new Bounds(positions[0], Vector3.zero);
+            foreach (var position in positions) _worldBounds.Encapsulate(position);
+        }
+
         ~DetailLayer()
         {
             if (!IsDisposed)
             {
                 Dispose();
             }
+        }
+
+        /// <summary>
+        /// Releases the buffer of instances.
+        /// </summary>
+        public void Dispose()
+        {
+            IsDisposed = true;
+            InstanceBuffer.Dispose();
         }
 
         /// <summary>

@@ -42,8 +42,15 @@ namespace BrisaFen.Rendering.Nature
         public abstract void Dispose();
     }
 
+    public interface IDetailProperty
+    {
+    }
+
     public partial class DetailSize : DetailProperty
     {
+        private Vector3 _minScale;
+        private Vector3 _maxScale;
+
         public Vector3 MinScale
         {
             get { return _minScale; }
@@ -66,6 +73,8 @@ namespace BrisaFen.Rendering.Nature
 
     public partial class DetailTransform : DetailProperty
     {
+        private Vector3 _offset;
+
         public Vector3 Offset
         {
             get { return _offset; }
