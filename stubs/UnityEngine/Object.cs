@@ -22,18 +22,11 @@ namespace UnityEngine
 
         public static void DestroyImmediate(Object obj)
         {
-            if (obj is GameObject gameObject)
-            {
-                foreach (var component in gameObject.Components) component.Invoke("OnDisable");
-                foreach (var component in gameObject.Components) component.Destroyed();
-                gameObject.Components.Clear();
-            }
-            else if (obj is Component component)
-            {
-                component.Invoke("OnDisable");
-                component.Destroyed();
-                component.gameObject.Components.Remove(component);
-            }
+            if (!(obj is GameObject gameObject)) return;
+
+            foreach (var component in gameObject.Components) component.Invoke("OnDisable");
+            foreach (var component in gameObject.Components) component.Destroyed();
+            gameObject.Components.Clear();
         }
     }
 
