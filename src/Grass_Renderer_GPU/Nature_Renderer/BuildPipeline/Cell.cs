@@ -67,16 +67,19 @@ namespace BrisaFen.Rendering.Nature
             _worldBounds = grid.GetCellBounds(x, z);
 
             var terrain = grid.Terrain;
-            var texelSize = new Vector3(terrain.Size.x / terrain.DetailResolution, 0, terrain.Size.z / terrain.DetailResolution);
-            var localMin = _worldBounds.min - terrain.Position;
-            var localMax = _worldBounds.max - terrain.Position;
+            var origin = terrain.Position;
+            var resolution = terrain.DetailResolution;
+            var layerCount = terrain.DetailLayerCount;
+            var texelSize = new Vector3(terrain.Size.x / resolution, 0, terrain.Size.z / resolution);
+            var localMin = _worldBounds.min - origin;
+            var localMax = _worldBounds.max - origin;
             var texelX = Mathf.RoundToInt(localMin.x / texelSize.x);
             var texelZ = Mathf.RoundToInt(localMin.z / texelSize.z);
             var width = Mathf.RoundToInt(localMax.x / texelSize.x) - texelX;
             var height = Mathf.RoundToInt(localMax.z / texelSize.z) - texelZ;
 
             var detailLayers = new List<DetailLayer>();
-            for (var layer = 0; layer < terrain.DetailLayerCount; layer++)
+            for (var layer = 0; layer < layerCount; layer++)
             {
                 var densities = terrain.GetDetailLayer(texelX, texelZ, width, height, layer);
                 var positions = new List<Vector3>();
@@ -84,10 +87,10 @@ namespace BrisaFen.Rendering.Nature
                     for (var i = 0; i < width; i++)
                         for (var instance = 0; instance < densities[j, i]; instance++)
                         {
-                            var seed = (((texelZ + j) * terrain.DetailResolution + texelX + i) * terrain.DetailLayerCount + layer) * 256 + instance;
+                            var seed = (((texelZ + j) * resolution + texelX + i) * layerCount + layer) * 256 + instance;
                             var hashX = new RandomHash(seed);
                             var hashZ = new RandomHash(seed + hashX.Value);
-                            var position = terrain.Position + new Vector3((texelX + i + hashX.Value % 1000 * 0.001f) * texelSize.x, 0, (texelZ + j + hashZ.Value % 1000 * 0.001f) * texelSize.z);
+                            var position = origin + new Vector3((texelX + i + hashX.Value % 1000 * 0.001f) * texelSize.x, 0, (texelZ + j + hashZ.Value % 1000 * 0.001f) * texelSize.z);
                             position.y += terrain.SampleHeight(position);
                             positions.Add(position);
                         }
