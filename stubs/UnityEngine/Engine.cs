@@ -8,11 +8,11 @@ using UnityEngine.Rendering;
 namespace UnityEngine
 {
     /// <summary>
-    /// The stand-in runs as a built player.
+    /// The stand-in runs as a built player; its host may set isPlaying to false to play the editor's edit mode.
     /// </summary>
     public static class Application
     {
-        public static bool isPlaying { get { return true; } }
+        public static bool isPlaying { get; set; } = true;
         public static bool isEditor { get { return false; } }
     }
 

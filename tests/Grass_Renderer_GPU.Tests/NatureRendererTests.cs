@@ -39,6 +39,7 @@ namespace Grass_Renderer_GPU.Tests
 
         public void Dispose()
         {
+            Application.isPlaying = true;
             UnityEngine.Object.DestroyImmediate(_terrainObject);
             UnityEngine.Object.DestroyImmediate(_cameraObject);
         }
@@ -62,6 +63,28 @@ namespace Grass_Renderer_GPU.Tests
 
             UnityEngine.Object.DestroyImmediate(_terrainObject);
             Assert.Equal((80f, 1, 0f), (_terrain.detailObjectDistance, _grass.anisoLevel, _grass.mipMapBias));
+        }
+
+        [Fact]
+        public void BuildsEveryCellInEditMode()
+        {
+            Application.isPlaying = false;
+            _renderer.Restart();
+
+            Assert.Equal(5, RunFrame().Sum(given => given.Count));
+        }
+
+        [Fact]
+        public void ReleasesTheCellsWhenDisabledAndBuildsThemAgainWhenEnabled()
+        {
+            _renderer.Restart();
+            var given = RunFrame();
+
+            _renderer.SendMessage("OnDisable");
+            Assert.All(given, g => Assert.False(g.Buffer.IsValid()));
+
+            _renderer.SendMessage("OnEnable");
+            Assert.Equal(5, RunFrame().Sum(g => g.Count));
         }
 
         [Fact]

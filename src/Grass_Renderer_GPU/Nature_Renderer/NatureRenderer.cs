@@ -263,6 +263,7 @@ namespace BrisaFen.Rendering.Nature
         {
             RestoreTextures();
             RestoreUnityRenderer();
+            Dispose();
             _isInitialized = false;
         }
 
@@ -385,7 +386,7 @@ namespace BrisaFen.Rendering.Nature
 
         private bool GetStreamingEnabled()
         {
-            return _stream || !Application.isPlaying;
+            return _stream && Application.isPlaying;
         }
 
         #endregion
