@@ -72,9 +72,9 @@ namespace BrisaFen.Rendering
                     if (xrSettingsType != null)
                     {
                         const BindingFlags binding = BindingFlags.Public | BindingFlags.Static;
-                        var instanceRenderingModeProperty = xrSettingsType.GetProperty("stereoRenderingMode", binding);
-                        if (instanceRenderingModeProperty != null)
-                            _stereoRenderingMode = (int) instanceRenderingModeProperty.GetValue(null);
+                        var stereoRenderingModeProperty = xrSettingsType.GetProperty("stereoRenderingMode", binding);
+                        if (stereoRenderingModeProperty != null)
+                            _stereoRenderingMode = (int) stereoRenderingModeProperty.GetValue(null);
                     }
 
                     _searchedForStereoRenderingModeProperty = true;
@@ -207,8 +207,6 @@ namespace BrisaFen.Rendering
         {
             if (_isDisposed) throw new ObjectDisposedException("GPU Batcher");
 
-            object instanceOffsets = null;
-
             // Dispatch remaining groups
             if (_groupIndex > 0)
             {
@@ -224,7 +222,7 @@ namespace BrisaFen.Rendering
             // Execute command buffer
             Graphics.ExecuteCommandBuffer(_commandBuffer);
 
-            return instanceOffsets;
+            return null;
         }
 
         /// <summary>
