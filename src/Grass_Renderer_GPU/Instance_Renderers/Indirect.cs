@@ -15,7 +15,7 @@ namespace BrisaFen.Rendering
     public class InstanceIndirectRenderer : IInstanceRenderer
     {
         /// <summary>
-        /// Help class to wrap a ComputerBuffer with the instance count
+        /// Help class to wrap a ComputeBuffer with the instance count
         /// </summary>
         private struct CachedComputeBuffer
         {
@@ -73,7 +73,7 @@ namespace BrisaFen.Rendering
         /// <summary>
         /// Maximum batch size that GPU can handle is 32 groups of instances per dispatch (a group being max 1000 instances).
         /// </summary>
-        private System.Nullable<int> _gpuBatchSize;
+        private int? _gpuBatchSize;
 
         /// <summary>
         /// Contains deferred add events for the renderer if it has no GPU buffers yet.

@@ -27,7 +27,7 @@ namespace BrisaFen.Rendering.Nature
     /// <summary>
     /// Occurs when sub-meshes contain different coloring methods
     /// </summary>
-    public class MixedColorMethodException : System.Exception
+    public class MixedColorMethodException : Exception
     {
         public override string Message
         {
@@ -35,7 +35,7 @@ namespace BrisaFen.Rendering.Nature
         }
     }
 
-    public class NoRendererInLodException : System.Exception
+    public class NoRendererInLodException : Exception
     {
         public override string Message
         {
