@@ -5,7 +5,7 @@ namespace BrisaFen.Rendering
 {
     public class InstanceRenderer : IInstanceRenderer
     {
-        private const int _batchSize = 1023;
+        private const int _batchSize = DynamicBatch.BatchSize;
 
         private Nature.TerrainData _dynamicBatcher;
         private readonly RenderSettings _renderSettings;
