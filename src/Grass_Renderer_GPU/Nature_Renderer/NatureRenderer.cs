@@ -338,7 +338,7 @@ namespace BrisaFen.Rendering.Nature
             if (!_isInitialized) OnEnable();
             if (!_isInitialized) return;
 
-            if (Application.isPlaying && GetStreamingEnabled()) Stream();
+            if (GetStreamingEnabled()) Stream();
 
             DispatchComputeShaders();
         }
